@@ -1,0 +1,131 @@
+using Schirmvideo.ViewModel.ViewModels;
+using Schirmvideo.ViewModel.ViewModels.Settings;
+using System.Diagnostics.Eventing.Reader;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Schirmvideo.View.Views;
+
+/// <summary>
+/// Interaction logic for SettingsView.xaml
+/// </summary>
+public partial class SettingsView : UserControl
+{
+    /// <summary>
+    /// Cached once in the constructor, so every tab handler reads and writes the same
+    /// SettingsViewModel instance that App.MainViewModel held at construction time.
+    /// </summary>
+    private readonly MainViewModel _mainViewModel;
+
+    public SettingsView()
+    {
+        InitializeComponent();
+        _mainViewModel = App.MainViewModel;
+    }
+
+    /// <summary>
+    /// Recording tab (A). Every transition that ended on B, C or D becomes the matching leftward
+    /// move to A; if the current value already ends on A, nothing matches and the value is left
+    /// unchanged, so no animation direction is reissued.
+    /// </summary>
+    private void Button_Click_1(object sender, RoutedEventArgs e)
+    {
+        // The three values ending on B, because the direction value encodes both the previous and
+        // the current tab, e.g. RightFromAToB means B is showing after arriving from A.
+        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToB)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromBToA;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToC) 
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromCToA;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromCToD) 
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromDToA;
+        }
+
+
+        // Exactly one settings control is Visible and the others Hidden; Hidden keeps their layout
+        // space in the shared grid cell, so switching tabs does not resize MainContentGrid.
+        RecordingSettingsControl.Visibility = Visibility.Visible;
+        HotkeySettingsControl.Visibility = Visibility.Hidden;
+        GeneralSettingsControl.Visibility = Visibility.Hidden;
+        SupportSettingsControl.Visibility = Visibility.Hidden;
+    }
+
+    /// <summary>
+    /// Hotkeys tab (B). From A the move is rightward; from C or D it is leftward. A value already
+    /// ending on B matches no branch and stays as it is.
+    /// </summary>
+    private void Button_Click_2(object sender, RoutedEventArgs e)
+    {
+        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToA)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromAToB;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToC)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromCToB;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromCToD)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromDToB;
+        }
+
+
+        RecordingSettingsControl.Visibility = Visibility.Hidden;
+        HotkeySettingsControl.Visibility = Visibility.Visible;
+        GeneralSettingsControl.Visibility = Visibility.Hidden;
+        SupportSettingsControl.Visibility = Visibility.Hidden;
+    }
+
+    /// <summary>
+    /// General tab (C). Tabs are ordered A, B, C, D left to right, so reaching C from A or B is a
+    /// rightward move and from D a leftward one.
+    /// </summary>
+    private void Button_Click_3(object sender, RoutedEventArgs e)
+    {
+        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToA)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromAToC;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToB)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromBToC;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromCToD)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromDToC;
+        }
+
+        RecordingSettingsControl.Visibility = Visibility.Hidden;
+        HotkeySettingsControl.Visibility = Visibility.Hidden;
+        GeneralSettingsControl.Visibility = Visibility.Visible;
+        SupportSettingsControl.Visibility = Visibility.Hidden;
+    }
+
+    /// <summary>
+    /// Support tab (D) is the rightmost tab, so every reachable transition into it is rightward.
+    /// </summary>
+    private void Button_Click_4(object sender, RoutedEventArgs e)
+    {
+        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToA)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromAToD;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToB)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromBToD;
+        }
+        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToC)
+        {
+            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromCToD;
+        }
+
+        RecordingSettingsControl.Visibility = Visibility.Hidden;
+        HotkeySettingsControl.Visibility = Visibility.Hidden;
+        GeneralSettingsControl.Visibility = Visibility.Hidden;
+        SupportSettingsControl.Visibility = Visibility.Visible;
+    }
+}

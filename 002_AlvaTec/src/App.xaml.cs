@@ -1,0 +1,7 @@
+namespace AlvaTec {
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App {
+    }
+}
