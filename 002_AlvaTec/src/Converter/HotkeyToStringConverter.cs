@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-using MinoDor;
+using AbDefault;
 
 using AlvaTec.Models;
 

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 
-using AlbeLix.Commands;
-using AlbeLix.ViewModels;
+using AbCommons.Commands;
+using AbCommons.ViewModels;
 
 using AlvaTec.Models;
 

@@ -1,7 +1,7 @@
 using System.Windows.Input;
 
-using AlbeLix.Commands;
-using AlbeLix.ViewModels;
+using AbCommons.Commands;
+using AbCommons.ViewModels;
 
 using AlvaTec.Models;
 using AlvaTec.View.Dialogs;
