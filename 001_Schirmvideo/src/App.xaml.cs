@@ -56,7 +56,7 @@ namespace Schirmvideo
 
         protected override AppInformation CreateAppInformation()
         {
-            return EvaluateCompilerFeatureFlags(AppInformationFactory.Create(Properties.Settings.Default.Properties, null));
+            return EvaluateCompilerFeatureFlags(AppInformationFactory.Create(Schirmvideo.Properties.Settings.Default.Properties, null));
         }
 
         protected override IList<String> ListExecutableForControlledFolderAccess()

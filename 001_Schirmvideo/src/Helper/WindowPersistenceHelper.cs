@@ -38,7 +38,7 @@ namespace Schirmvideo.Helper
         /// Returns the source unchanged when it already fits. Otherwise it is moved to the target's
         /// top-left corner and, if it then fits, centred in the target.
         /// </summary>
-        public static Rect EnsureRectInRect(Rect sourceRect, Rect targetRect, bool allowResize)
+        public static Rect EnsureRectInRect(this Rect sourceRect, Rect targetRect, bool allowResize)
         {
             if (targetRect.Contains(sourceRect))
             {

@@ -1,5 +1,4 @@
 using Schirmvideo.ViewModel.ViewModels;
-using Schirmvideo.ViewModel.ViewModels.Settings;
 using System.Diagnostics.Eventing.Reader;
 using System.Windows;
 using System.Windows.Controls;

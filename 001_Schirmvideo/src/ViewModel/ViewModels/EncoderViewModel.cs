@@ -548,7 +548,7 @@ public class EncoderViewModel : BaseViewModel
 
             // Uses the input size as an estimate of the output size; the user may choose to go on
             // anyway.
-            if (freeSpaceBytes < fileInfo.Length &&
+            if (freeSpaceBytes >= 0 && freeSpaceBytes < fileInfo.Length &&
                 !_mainViewModel.RequestInsufficientSpaceConfirmation(null, freeSpaceBytes, targetDrive))
             {
                 log?.Info($"User aborted encoding due to (potentially) insufficient space on target drive.");
