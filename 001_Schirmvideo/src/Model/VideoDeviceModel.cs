@@ -1,5 +1,5 @@
 using AbCommons.ViewModels;
-using Microsoft.Expression.Encoder.Devices;
+using DirectShowLib;
 using Newtonsoft.Json;
 
 namespace Schirmvideo.Model
@@ -17,9 +17,9 @@ namespace Schirmvideo.Model
         /// one is reattached.
         /// </summary>
         [JsonIgnore]
-        public EncoderDevice VideoDevice { get; set; }
+        public DsDevice VideoDevice { get; set; }
 
-        public VideoDeviceModel(EncoderDevice device)
+        public VideoDeviceModel(DsDevice device)
         {
             VideoDevice = device;
             // A null device is accepted. Name is then left null.

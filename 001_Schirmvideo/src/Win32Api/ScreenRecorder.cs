@@ -447,7 +447,7 @@ namespace Schirmvideo.Win32Api
             }
         }
 
-        private static string ResolveFFmpegExecutable()
+        internal static string ResolveFFmpegExecutable()
         {
             if (string.IsNullOrWhiteSpace(FFbase.FFmpegDir))
             {

@@ -1,7 +1,10 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Interop;
 using System.Windows.Media;
 using Schirmvideo.ViewModel.ViewModels;
+using Schirmvideo.Win32Api;
 
 namespace Schirmvideo.View.Windows
 {
@@ -55,6 +58,17 @@ namespace Schirmvideo.View.Windows
         private void CircleWindow_DpiChanged(object sender, DpiChangedEventArgs e)
         {
             _mainViewModel.CircleWindowViewModel.UpdateDpi(e.NewDpi);
+        }
+
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+
+            // WS_EX_TRANSPARENT lets clicks through to the window below, WS_EX_TOOLWINDOW keeps the
+            // circle out of Alt+Tab.
+            var hwnd = new WindowInteropHelper(this).Handle;
+            var value = User32.GetWindowLong(hwnd, User32.GWL_EXSTYLE);
+            User32.SetWindowLong(hwnd, User32.GWL_EXSTYLE, value | 0x00000020 | 0x00000080);
         }
     }
 }

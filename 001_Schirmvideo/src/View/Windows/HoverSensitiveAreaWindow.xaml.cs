@@ -56,6 +56,12 @@ namespace Schirmvideo.View.Windows
             }
         }
 
+        private void HoverSensitiveAreaWindow_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            // Brings the widget back; the toggle closes this window.
+            _mainViewModel.ToggleMiniCaptureWidgetWindowCommand.Execute(null);
+        }
+
         private void HoverSensitiveAreaWindow_DpiChanged(object sender, DpiChangedEventArgs e)
         {
             // DPI changes seen by this window update the widget's view model as well.

@@ -24,6 +24,11 @@ namespace Schirmvideo.View.Windows
             // The window closes itself as soon as the encoder reports that encoding has begun,
             // whichever path started it.
             App.MainViewModel.EncoderViewModel.EncodingStarted += EncoderViewModel_EncodingStarted;
+            Closed += (sender, e) => App.MainViewModel.EncoderViewModel.EncodingStarted -= EncoderViewModel_EncodingStarted;
+
+            // As for the main window: the program ends, unless the request is ignored while encoding
+            // or a discard has asked to return to the main window.
+            Closed += (sender, e) => App.MainViewModel.WindowClosingCommand.Execute(null);
         }
 
         private void EncoderViewModel_EncodingStarted(object sender, System.EventArgs e)

@@ -38,8 +38,8 @@ namespace Schirmvideo.ViewModel.ViewModels
             Model.CursorTypeEnum selectedCursorType = App.Settings.SelectedCursorType;
             switch (selectedCursorType)
             {
-                case Model.CursorTypeEnum.Cross:
-                case Model.CursorTypeEnum.Blur:
+                case Model.CursorTypeEnum.Normal:
+                case Model.CursorTypeEnum.Big:
                     captureMouseCursor = true;
                     break;
                 case Model.CursorTypeEnum.Invisible:

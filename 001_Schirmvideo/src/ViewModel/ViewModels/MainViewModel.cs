@@ -987,9 +987,10 @@ namespace Schirmvideo.ViewModel.ViewModels {
                         window.Show();
                         return;
                 }
+
+                DoNotShutDown = true;
             }
 
-            DoNotShutDown = true;
             ShowMainWindow();
             window.Close();
         }
@@ -1343,7 +1344,7 @@ namespace Schirmvideo.ViewModel.ViewModels {
         private void RestoreSelectionRectangle() {
             Rect? selectionRectangle = App.Settings.SelectionRectangle;
             if (selectionRectangle != null && SelectionRectangleWindowViewModel != null) {
-                Rect screenRect = SelectedScreenDevice.Rectangle.ToRect();
+                Rect screenRect = new Rect(SelectedScreenDevice.Rectangle.ToRect().Size);
                 // ensure window is not out of bounds (maybe the settings belong to a full hd screen but the recording is started with a small display)
                 selectionRectangle = selectionRectangle.Value.EnsureRectInRect(screenRect, true);
                 // calculate offset (without offset the rectangle is stuck on the top-left corner)
