@@ -35,9 +35,11 @@ public class MediaInfo : IMediaInfo {
     public MediaProperties Properties { get; }
 
     /// <summary>
-    ///     Runs ffprobe from FFbase.FFmpegDir when set, else from PATH.
+    ///     Runs ffprobe from FFbase.FFmpegDir when it holds one, else from PATH.
     /// </summary>
     internal static IMediaAnalysis Analyse(string path) {
-        return FFProbe.Analyse(path, new FFOptions { BinaryFolder = FFbase.FFmpegDir ?? "" });
+        string folder = FFbase.FFmpegDir;
+        bool hasProbe = !string.IsNullOrEmpty(folder) && Directory.Exists(folder) && Directory.GetFiles(folder, "ffprobe*").Length > 0;
+        return FFProbe.Analyse(path, new FFOptions { BinaryFolder = hasProbe ? folder : "" });
     }
 }
