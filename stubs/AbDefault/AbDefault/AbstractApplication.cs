@@ -142,5 +142,15 @@ namespace AbDefault
                 Shutdown(1);
             }
         }
+
+        /// <summary>
+        /// Windows closed after the main window (the webcam window, say) may still have changed the
+        /// settings, so they are saved once more when all windows are closed.
+        /// </summary>
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Settings?.Save();
+            base.OnExit(e);
+        }
     }
 }

@@ -50,11 +50,10 @@ namespace Schirmvideo.View.Windows
             {
                 App.MainViewModel.WindowClosingCommand.Execute(null);
             }
-            else
-            {
-                // AlvaTecWindow took the hotkeys away on Closing; the window stays, so they come back.
-                RegisterHotkeys();
-            }
+
+            // AlvaTecWindow took the hotkeys away on Closing; the window stays unless the application
+            // shuts down, so they come back.
+            RegisterHotkeys();
         }
     }
 }

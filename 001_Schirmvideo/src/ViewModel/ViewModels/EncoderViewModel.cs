@@ -616,6 +616,11 @@ public class EncoderViewModel : BaseViewModel
                 EncodingResult = EncodingResult.Error;
                 log?.Info("Conversion failed. Conversion parameter: " + conversionParams);
             }
+            else if (_cts.IsCancellationRequested)
+            {
+                // Without this the result stays None, which OnEncodingFinished takes for success.
+                EncodingResult = EncodingResult.Cancelled;
+            }
         }
         catch (Exception exception)
         {

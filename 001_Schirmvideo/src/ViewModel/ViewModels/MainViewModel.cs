@@ -220,6 +220,7 @@ namespace Schirmvideo.ViewModel.ViewModels {
                         // A drawn rectangle is relative to the monitor it was drawn on, so
                         // changing monitor requires a new selection before recording.
                         IsReadyToRecord = false;
+                        CloseRectangleSelectionWindow();
                     }
                     else if (RecordSelectionMode == RecordSelectionMode.FullScreen) {
                         CaptureViewModel.CaptureAreaRectangle = SelectedScreenDevice.Rectangle;
@@ -1295,9 +1296,9 @@ namespace Schirmvideo.ViewModel.ViewModels {
         }
 
         public void DeleteCaptureFile(string fullPath = null) {
-            // The encoder's input path takes precedence over the argument when encoding parameters
-            // exist.
-            string file = EncoderViewModel.EncodingParams?.InputPath ?? fullPath;
+            // The argument takes precedence: the encoder's input path may still name an earlier
+            // recording.
+            string file = fullPath ?? EncoderViewModel.EncodingParams?.InputPath;
             if (!File.Exists(file)) {
                 return;
             }

@@ -455,6 +455,7 @@ namespace Schirmvideo.ViewModel.ViewModels
             if (App.VideoDeviceManager.AvailableVideoDevices.Count == 1)
             {
                 SelectedVideo = App.VideoDeviceManager.AvailableVideoDevices[0].Name;
+                App.VideoDeviceManager.AvailableVideoDevices[0].IsSelected = true;
             }
             else
             {
