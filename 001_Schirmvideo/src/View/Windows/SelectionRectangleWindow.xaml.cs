@@ -51,9 +51,9 @@ public partial class SelectionRectangleWindow : Window
         // null check inside guards an earlier call.
         UpdateRecordingCornerLayout();
 
-        // Before the window is shown no native window exists, so this handle and the extended
-        // style read from it can be zero.
-        Hwnd = new WindowInteropHelper(this).Handle;
+        // The native window is created here, before it is shown, so the extended style saved is
+        // its real one (layered for the transparency) and reusing the window restores it.
+        Hwnd = new WindowInteropHelper(this).EnsureHandle();
         ExtendedStyle = User32.GetWindowLong(Hwnd, (int)WindowLong.GWL_EXSTYLE);
     }
     #endregion

@@ -212,6 +212,7 @@ namespace Schirmvideo.ViewModel.ViewModels {
         public ScreenDeviceModel SelectedScreenDevice {
             get => _selectedScreenDeviceModel;
             set {
+                ScreenDeviceModel previous = _selectedScreenDeviceModel;
                 _selectedScreenDeviceModel = value;
                 // Placeholder and null selections change neither the capture area nor the stored
                 // setting, so the last real choice survives.
@@ -220,7 +221,13 @@ namespace Schirmvideo.ViewModel.ViewModels {
                         // A drawn rectangle is relative to the monitor it was drawn on, so
                         // changing monitor requires a new selection before recording.
                         IsReadyToRecord = false;
-                        CloseRectangleSelectionWindow();
+                        // Only another real monitor drops the selection window; Enter re-assigns
+                        // the monitor (or the placeholder's stand-in) it was drawn on. A selection
+                        // left unfinished there ends, so Rectangle starts a new one.
+                        if (previous != value && previous?.IsPlaceHolder == false) {
+                            IsRectangleSelectionInProgress = false;
+                            CloseRectangleSelectionWindow();
+                        }
                     }
                     else if (RecordSelectionMode == RecordSelectionMode.FullScreen) {
                         CaptureViewModel.CaptureAreaRectangle = SelectedScreenDevice.Rectangle;
