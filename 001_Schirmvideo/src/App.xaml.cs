@@ -123,6 +123,8 @@ namespace Schirmvideo
             // manager.
             HotkeyManager = new ScreenVideoHotKeyManager(Log, Settings);
             AudioDeviceManager = new AudioDeviceManager(Log);
+            // The first start's scan has selected every device; later scans keep the user's choice.
+            Settings.IsFirstStart = false;
             VideoDeviceManager = new VideoDeviceManager(Log);
             MainViewModel = new MainViewModel(HotkeyManager);
 
