@@ -34,9 +34,9 @@ namespace Schirmvideo.Converter
         {
             if (parameter is string parameterString)
             {
-                // Returns the named member regardless of the incoming bool, so unchecking also
-                // writes that same member.
-                return Enum.Parse(targetType, parameterString);
+                // Only a checked button writes its member; unchecking leaves the value to the
+                // button that is checked instead.
+                return value is true ? Enum.Parse(targetType, parameterString) : Binding.DoNothing;
             }
 
             return DependencyProperty.UnsetValue;

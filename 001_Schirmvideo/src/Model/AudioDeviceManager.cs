@@ -116,7 +116,8 @@ public class AudioDeviceManager : INotifyPropertyChanged {
     private void RefreshAudioDevices(bool init = false) {
         // DataFlow.All collects both render and capture endpoints; disabled or unplugged ones are
         // excluded by DeviceState.Active.
-        List<MMDevice> devices = [ .. new MMDeviceEnumerator().EnumerateAudioEndPoints(DataFlow.All, DeviceState.Active)];
+        using MMDeviceEnumerator enumerator = new();
+        List<MMDevice> devices = [ .. enumerator.EnumerateAudioEndPoints(DataFlow.All, DeviceState.Active)];
 
         HashSet<string> directShowNames = GetDirectShowAudioDeviceNames();
 
@@ -126,6 +127,11 @@ public class AudioDeviceManager : INotifyPropertyChanged {
 
         // New devices to add
         List<MMDevice> toAdd = devices.Where(x => !knownIds.Contains(x.ID)).ToList();
+
+        // A device already listed keeps its earlier wrapper, so the one made by this scan is
+        // released.
+        foreach (var device in devices.Except(toAdd))
+            device.Dispose();
 
         // Old devices to remove
         List<AudioDeviceModel> toRemove = AvailableAudioDevices.Where(x => !currentIds.Contains(x.AudioDevice.ID)).ToList();

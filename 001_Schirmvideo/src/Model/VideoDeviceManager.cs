@@ -60,13 +60,13 @@ public class VideoDeviceManager : INotifyPropertyChanged {
 
         InitializeVideoDevices();
 
-        // A Windows Forms timer ticks on the thread that created it, while the actual scan is
-        // pushed to a worker task.
+        // A Windows Forms timer ticks on the thread that created it, so the scan runs on the UI
+        // thread, where the collection is changed, as in the audio manager.
         Timer refreshTimer = new() {
             Interval = 5000
         };
 
-        refreshTimer.Tick += (_, _) => { Task.Factory.StartNew(() => RefreshVideoDevices()); };
+        refreshTimer.Tick += (_, _) => { RefreshVideoDevices(); };
 
         refreshTimer.Start();
     }
@@ -114,8 +114,8 @@ public class VideoDeviceManager : INotifyPropertyChanged {
             VideoDeviceModel model = new(device);
             model.PropertyChanged += ModelOnPropertyChanged;
 
-            // During the initial check the collection is changed directly; later scans run on a
-            // worker thread and must marshal changes to the UI dispatcher.
+            // During the initial check the collection is changed directly; later scans hand their
+            // changes to the UI dispatcher, which applies them before the next tick.
             if (initalCheck) {
                 AvailableVideoDevices.Add(model);
             } else {

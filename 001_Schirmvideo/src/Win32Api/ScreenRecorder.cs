@@ -65,6 +65,8 @@ namespace Schirmvideo.Win32Api
         private string _lastCommandLine;
         private string _lastErrorMessage;
         private long _microphoneBytesWritten;
+        private readonly Stopwatch _pauseStopwatch = new Stopwatch();
+        private volatile bool _paused;
         private long _playbackBytesWritten;
         private WasapiLoopbackCapture _playbackCapture;
         private bool _playbackCaptureStarted;
@@ -110,18 +112,31 @@ namespace Schirmvideo.Win32Api
             // State from a previous run is reset here because the process object and counters
             // survive between runs until Dispose.
             _stopRequested = false;
+            _paused = false;
             _lastErrorMessage = null;
             _playbackBytesWritten = 0;
             _microphoneBytesWritten = 0;
             // Pipes must exist before the arguments are built, since BuildArguments reads their
             // names and wave formats, and before ffmpeg starts, so it finds them when it opens its
             // inputs.
-            PreparePlaybackCapture();
-            PrepareMicrophoneCapture();
-            EnsureOutputDirectoryExists();
+            string executable;
+            string arguments;
+            try
+            {
+                PreparePlaybackCapture();
+                PrepareMicrophoneCapture();
+                EnsureOutputDirectoryExists();
 
-            string executable = ResolveFFmpegExecutable();
-            string arguments = BuildArguments();
+                executable = ResolveFFmpegExecutable();
+                arguments = BuildArguments();
+            }
+            catch
+            {
+                // Releases the pipes and captures made so far, so none of them reaches a later
+                // Start.
+                DisposeAudioCaptures();
+                throw;
+            }
             _lastCommandLine = executable + " " + arguments;
             AbstractApplication.Log?.Info("Starting screen capture: " + _lastCommandLine);
 
@@ -140,6 +155,7 @@ namespace Schirmvideo.Win32Api
             // offsets match the screen.
             startInfo.EnvironmentVariables["__COMPAT_LAYER"] = "HIGHDPIAWARE";
 
+            _process?.Dispose();
             _process = new Process
             {
                 StartInfo = startInfo,
@@ -390,8 +406,12 @@ namespace Schirmvideo.Win32Api
                 return;
             }
 
-            // Suspends every thread of ffmpeg; gdigrab takes no frames while suspended, so paused
-            // time is left out of the video.
+            // The audio feeds drop their samples from here on instead of blocking on pipes that
+            // the suspended ffmpeg does not read; Resume fills the paused time with silence.
+            _paused = true;
+            _pauseStopwatch.Restart();
+            // Suspends every thread of ffmpeg. gdigrab stamps its frames with the wall clock, so
+            // the paused time shows as the last frame held.
             NtSuspendProcess(_process.Handle);
         }
 
@@ -403,6 +423,53 @@ namespace Schirmvideo.Win32Api
             }
 
             NtResumeProcess(_process.Handle);
+            if (_paused)
+            {
+                // Each audio input gets silence as long as the pause before its samples flow
+                // again, so the audio keeps step with the video.
+                TimeSpan pausedTime = _pauseStopwatch.Elapsed;
+                foreach (MicrophonePipeCapture capture in _microphoneCaptures)
+                {
+                    WriteSilence(capture.Pipe, capture.Capture.WaveFormat, pausedTime);
+                }
+
+                if (_playbackCapture != null)
+                {
+                    WriteSilence(_playbackPipe, _playbackCapture.WaveFormat, pausedTime);
+                }
+
+                _paused = false;
+            }
+        }
+
+        /// <summary>
+        /// Writes zero bytes for the given time, one second of audio at a time so that no write
+        /// splits a sample frame; a pipe that is gone or broken is left as it is.
+        /// </summary>
+        private static void WriteSilence(NamedPipeServerStream pipe, WaveFormat waveFormat, TimeSpan duration)
+        {
+            if (pipe?.IsConnected != true)
+            {
+                return;
+            }
+
+            byte[] second = new byte[waveFormat.AverageBytesPerSecond];
+            long bytes = (long)(duration.TotalSeconds * waveFormat.SampleRate) * waveFormat.BlockAlign;
+            try
+            {
+                for (; bytes > 0; bytes -= second.Length)
+                {
+                    pipe.Write(second, 0, (int)Math.Min(bytes, second.Length));
+                }
+
+                pipe.Flush();
+            }
+            catch (IOException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         /// <summary>
@@ -642,7 +709,8 @@ namespace Schirmvideo.Win32Api
                     PipeTransmissionMode.Byte,
                     PipeOptions.WriteThrough);
 
-                WasapiCapture capture = new WasapiCapture(new MMDeviceEnumerator().GetDevice(microphoneDeviceId));
+                using MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
+                WasapiCapture capture = new WasapiCapture(enumerator.GetDevice(microphoneDeviceId));
                 MicrophonePipeCapture micCapture = new MicrophonePipeCapture
                 {
                     PipeName = pipeName,
@@ -651,6 +719,11 @@ namespace Schirmvideo.Win32Api
                 };
                 capture.DataAvailable += (sender, e) =>
                 {
+                    if (_paused)
+                    {
+                        return;
+                    }
+
                     micCapture.HandleDataAvailable(sender, e);
                     TrackMicrophoneBytes(e.BytesRecorded);
                 };
@@ -718,7 +791,8 @@ namespace Schirmvideo.Win32Api
                 PipeTransmissionMode.Byte,
                 PipeOptions.WriteThrough);
 
-            MMDevice device = new MMDeviceEnumerator().GetDevice(PlaybackDeviceId);
+            using MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
+            MMDevice device = enumerator.GetDevice(PlaybackDeviceId);
             _playbackCapture = new WasapiLoopbackCapture(device);
             _playbackCapture.DataAvailable += PlaybackCapture_DataAvailable;
             int bytesPerSecond = _playbackCapture.WaveFormat.AverageBytesPerSecond;
@@ -755,13 +829,13 @@ namespace Schirmvideo.Win32Api
         /// </summary>
         private void PlaybackSilenceTimer_Tick(object state)
         {
-            if (_playbackPipe?.IsConnected != true || _playbackSilenceFrameSize <= 0)
+            if (_playbackPipe?.IsConnected != true || _playbackSilenceFrameSize <= 0 || _paused)
             {
                 return;
             }
 
             // TickCount wraps, but the difference stays correct for intervals under about 24 days.
-            if (Environment.TickCount - Interlocked.Read(ref _playbackLastWriteTicks) < _playbackSilenceThresholdMs)
+            if (Environment.TickCount - (int)Interlocked.Read(ref _playbackLastWriteTicks) < _playbackSilenceThresholdMs)
             {
                 return;
             }
@@ -782,7 +856,7 @@ namespace Schirmvideo.Win32Api
 
         private void PlaybackCapture_DataAvailable(object sender, WaveInEventArgs e)
         {
-            if (_playbackPipe?.IsConnected == true)
+            if (_playbackPipe?.IsConnected == true && !_paused)
             {
                 _playbackPipe.Write(e.Buffer, 0, e.BytesRecorded);
                 _playbackPipe.Flush();

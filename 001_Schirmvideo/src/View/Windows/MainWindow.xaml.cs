@@ -50,10 +50,6 @@ namespace Schirmvideo.View.Windows
             {
                 App.MainViewModel.WindowClosingCommand.Execute(null);
             }
-
-            // AlvaTecWindow took the hotkeys away on Closing; the window stays unless the application
-            // shuts down, so they come back.
-            RegisterHotkeys();
         }
     }
 }

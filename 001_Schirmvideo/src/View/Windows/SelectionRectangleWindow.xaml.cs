@@ -264,6 +264,8 @@ public partial class SelectionRectangleWindow : Window
         // cursor.
         _lastPoint = Mouse.GetPosition(RecordCanvas);
         _dragInProgress = true;
+        // Captured, so the release ends the drag wherever it happens.
+        RecordCanvas.CaptureMouse();
     }
 
     private void canvas1_MouseMove(object sender, MouseEventArgs e)
@@ -352,14 +354,21 @@ public partial class SelectionRectangleWindow : Window
                     rectHeight -= offsetY;
                     break;
             }
-            // don't let the value (x0,y0) go into negative
+            // don't let the value (x0,y0) go into negative; a left or top handle dragged past 0
+            // gives the overshoot back from the size, so the opposite edge stays where it is.
             if (rectLeft <= 0)
+            {
+                if (_mouseHitType is HitType.UL or HitType.LL or HitType.L)
+                    rectWidth += rectLeft;
                 rectLeft = 0;
+            }
 
-            // Clamping the origin here does not shrink the width, so a left-edge drag past 0 can
-            // still enlarge the rectangle.
             if (rectTop <= 0)
+            {
+                if (_mouseHitType is HitType.UL or HitType.UR or HitType.T)
+                    rectHeight += rectTop;
                 rectTop = 0;
+            }
 
             // Only apply sizes above the minimum width or height.
             if ((rectWidth > 250) || (rectHeight > 250))
@@ -400,9 +409,10 @@ public partial class SelectionRectangleWindow : Window
 
     private void canvas1_MouseUp(object sender, MouseButtonEventArgs e)
     {
-        // The drag ends on mouse up over the canvas. The mouse is not captured, so a release
-        // elsewhere leaves the drag running until the next press.
+        // The drag ends on mouse up; the canvas holds the mouse capture during a drag, so this
+        // also runs for a release outside it.
         _dragInProgress = false;
+        RecordCanvas.ReleaseMouseCapture();
     }
     #endregion
 

@@ -226,7 +226,8 @@ namespace Schirmvideo.ViewModel.ViewModels
             // device.
             try
             {
-                var defaultDevice = new MMDeviceEnumerator().GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+                using var enumerator = new MMDeviceEnumerator();
+                using var defaultDevice = enumerator.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
                 var defaultModel = renderDevices.FirstOrDefault(x => x.AudioDevice.ID == defaultDevice.ID);
                 if (defaultModel != null)
                     return defaultModel;

@@ -184,8 +184,8 @@ public class EncoderViewModel : BaseViewModel
             SetProperty(ref _isDone, value);
             if (_isDone)
             {
-                // Runs on the caller's thread and blocks it for 1.5 seconds before
-                // IsAnimationCompleted is set.
+                // IsAnimationCompleted follows 1.5 seconds later without blocking the caller's
+                // thread.
                 StartLoadingFinishedAnimation();
             }
         }
@@ -218,11 +218,15 @@ public class EncoderViewModel : BaseViewModel
 
     #region Commands event bindings
 
-    private void StartLoadingFinishedAnimation()
+    private async void StartLoadingFinishedAnimation()
     {
         StartAnimation = true;
-        Thread.Sleep(1500);
-        IsAnimationCompleted = true;
+        await Task.Delay(1500);
+        // A run started again in the meantime has reset IsDone and must not count as finished.
+        if (IsDone)
+        {
+            IsAnimationCompleted = true;
+        }
     }
 
     private void RestartEncoding(object obj)
@@ -624,7 +628,9 @@ public class EncoderViewModel : BaseViewModel
         }
         catch (Exception exception)
         {
-            EncodingResult = EncodingResult.Error;
+            // A conversion that ends by throwing after a cancellation is still reported as
+            // cancelled.
+            EncodingResult = _cts.IsCancellationRequested ? EncodingResult.Cancelled : EncodingResult.Error;
             if (!isUnitTest)
             {
                 log?.Error("Error while converting video", exception);
@@ -723,14 +729,15 @@ public class EncoderViewModel : BaseViewModel
 
         if (keepAspectRatio)
         {
-            // When the source is smaller in both dimensions it is upscaled along the longer side;
-            // -2 keeps the ratio and an even length, which yuv420p needs.
+            // When the source is smaller in both dimensions it is upscaled until one side meets the
+            // target, the side that is wider relative to the target's ratio; -2 keeps the ratio
+            // and an even length, which yuv420p needs.
             if (originalSize.Width < targetSize.Width && originalSize.Height < targetSize.Height)
             {
-                // For example, 800x600 to 1920x1080 gives scale=1920:-2, so the output is
-                // 1920x1440.
-                var confinementSizeX = originalSize.Width > originalSize.Height ? targetSize.Width : -2;
-                var confinementSizeY = originalSize.Width > originalSize.Height ? -2 : targetSize.Height;
+                // For example, 800x600 to 1920x1080 gives scale=-2:1080, so the output is
+                // 1440x1080.
+                var confinementSizeX = originalSize.Width * targetSize.Height > originalSize.Height * targetSize.Width ? targetSize.Width : -2;
+                var confinementSizeY = originalSize.Width * targetSize.Height > originalSize.Height * targetSize.Width ? -2 : targetSize.Height;
                 scaleSettings = $"scale={confinementSizeX}:{confinementSizeY}";
             }
             else

@@ -875,6 +875,9 @@ namespace Schirmvideo.ViewModel.ViewModels {
             // is opened.
             if (IsCountDownActive) {
                 CloseCountDownWindow(true);
+                // The job prepared for this countdown never started; it is released here.
+                CaptureViewModel.ScreenCaptureJob?.Dispose();
+                CaptureViewModel.ScreenCaptureJob = null;
                 CloseRectangleSelectionWindow();
                 MiniCaptureWidgetWindow.UnregisterHotkeys();
                 ShowMainWindow();
@@ -895,6 +898,7 @@ namespace Schirmvideo.ViewModel.ViewModels {
                         }
 
                         CaptureViewModel.ScreenCaptureJob.Stop();
+                        CaptureViewModel.ScreenCaptureJob.Dispose();
                         CloseCircleWindow();
                     }
                     catch (Exception exception) {
@@ -902,7 +906,8 @@ namespace Schirmvideo.ViewModel.ViewModels {
                         CaptureViewModel.ScreenCaptureJob.Dispose();
                     }
 
-                    // The job reference is always cleared, whether Stop succeeded or failed.
+                    // The job is disposed and its reference cleared, whether Stop succeeded or
+                    // failed.
                     CaptureViewModel.ScreenCaptureJob = null;
                 }
 
@@ -959,7 +964,9 @@ namespace Schirmvideo.ViewModel.ViewModels {
         }
 
         public void RequestCancelEncoding(Window window, string sourceFileName = null) {
-            bool cancelEncoding = IsDiscardRecordingDoNotAskAgainSelected;
+            // Cancelling a running encoding is always asked; the discard dialog's "do not ask
+            // again" is not for this question.
+            bool cancelEncoding = false;
             bool isSaveVideoWindow = window.GetType() == typeof(SaveVideoWindow);
             // Once encoding is finished, or from the save window, the choice is to discard or keep
             // the file; otherwise the running encoding is offered for cancelling.
@@ -977,7 +984,9 @@ namespace Schirmvideo.ViewModel.ViewModels {
         }
 
         private bool IsEncodingFinished() {
-            return EncoderViewModel.IsAnimationCompleted;
+            // IsDone is set when the run ends; the finish animation completes 1.5 seconds later,
+            // while the window already takes clicks.
+            return EncoderViewModel.IsDone;
         }
 
         private void AskForDiscardRecording(Window window, string sourceFileName) {
@@ -1026,11 +1035,16 @@ namespace Schirmvideo.ViewModel.ViewModels {
             if (!cancelEncoding) {
                 // The encoder is marked idle before the dialog so a close request during the
                 // question does not count as busy.
-                if (!(EncoderViewModel.IsDone || EncoderViewModel.IsIdle)) {
+                bool wasEncoding = !(EncoderViewModel.IsDone || EncoderViewModel.IsIdle);
+                if (wasEncoding) {
                     EncoderViewModel.IsIdle = true;
                 }
 
                 cancelEncoding = AskForCancelConfirmation(window) == System.Windows.Forms.DialogResult.Yes;
+                // After No, an encoding still running is busy again, so a later close is ignored.
+                if (wasEncoding && !cancelEncoding && !EncoderViewModel.IsDone) {
+                    EncoderViewModel.IsIdle = false;
+                }
             }
 
             if (cancelEncoding && EncoderViewModel != null) {

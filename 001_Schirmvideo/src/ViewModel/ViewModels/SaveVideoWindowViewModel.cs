@@ -332,8 +332,9 @@ namespace Schirmvideo.ViewModel.ViewModels {
 			}
 
 			// A profile rate above the source maximum falls back to the highest offered rate, e.g.
-			// High (60) on a 30 fps source selects 30. Max() throws if no rate is offered.
-			SelectedFramesPerSecond = AvailableFramesPerSecond.Contains(SelectedProfile.FramesPerSecond) ? AvailableFramesPerSecond.FirstOrDefault(x => x == SelectedProfile.FramesPerSecond) : AvailableFramesPerSecond.Max();
+			// High (60) on a 30 fps source selects 30. With no rate offered (a source below 15
+			// fps) it is 0, as in UpdateAvailableFramesPerSecond.
+			SelectedFramesPerSecond = AvailableFramesPerSecond.Contains(SelectedProfile.FramesPerSecond) ? AvailableFramesPerSecond.FirstOrDefault(x => x == SelectedProfile.FramesPerSecond) : AvailableFramesPerSecond.DefaultIfEmpty().Max();
 			// Resolutions are compared with ==, so this matches by enum value.
 			SelectedResolution = AvailableResolutions.FirstOrDefault(x => x == SelectedProfile.Resolution);
 		}
