@@ -225,19 +225,21 @@ namespace AlvaTec {
         /// <param name="hotkey">Hotkey which key combination is to be retrieved.</param>
         public void UnregisterHotkey(Guid windowGuid, AlvaTecEnumeration hotkey) {
             try {
-                if (_hotkeyEventHandlerPairs.TryGetValue(windowGuid, out var hotkeyDict)) {
+                // Only a window that holds the name gives it up.
+                if (_hotkeyEventHandlerPairs.TryGetValue(windowGuid, out var hotkeyDict) && hotkeyDict.ContainsKey(hotkey.Name)) {
                     // Counts the entries for this name across all windows; two open windows
                     // holding it give 2.
                     var count = _hotkeyEventHandlerPairs.Values.Sum(x => x.Keys.Count(key => key.Equals(hotkey.Name)));
-                    // Only when a single window holds the name are its entry and the system-wide
-                    // binding removed.
+                    hotkeyDict.Remove(hotkey.Name);
+                    // The system-wide binding is removed when this window was the only one holding
+                    // the name; otherwise it passes to the handler of a window still holding it.
                     if (count == 1) {
-                        hotkeyDict.Remove(hotkey.Name);
                         HotkeyManager.Current.Remove(hotkey.Name);
                         Log?.Debug($"Successfully unregistered Hotkey '{hotkey}' binding for {windowGuid}");
                     }
                     else {
-                        Log?.Error($"Error while unregistering Hotkey '{hotkey}' binding for {windowGuid}");
+                        var gesture = GetKeyGesture(hotkey);
+                        RegisterHotkey(_hotkeyEventHandlerPairs.First(x => x.Value.ContainsKey(hotkey.Name)).Key, hotkey, gesture.Key, gesture.Modifiers);
                     }
                 }
             }
@@ -340,7 +342,7 @@ namespace AlvaTec {
         public CultureInfo GetCultureInfo() {
             // Used here to format gestures in log and error messages.
             try {
-                return new CultureInfo("en-UK");
+                return new CultureInfo("en-GB");
             }
             catch (Exception e) {
                 Log?.Info("Could not get culture", e);

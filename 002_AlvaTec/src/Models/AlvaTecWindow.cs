@@ -23,7 +23,6 @@ namespace AlvaTec.Models {
             _hotkeyManager = hotkeyManager;
             // A fresh Guid per instance keeps each window's handler table separate in the manager.
             HotkeyGuid = Guid.NewGuid();
-            Closing += Window_Closing;
             // InitHotkeys runs inside the base constructor, before the derived constructor body.
             // Fields assigned in that body are not yet set when it calls AddHotkeyEvent.
             InitHotkeys();
@@ -83,7 +82,15 @@ namespace AlvaTec.Models {
             }
         }
 
-        private void Window_Closing(object sender, CancelEventArgs e) {
+        /// <summary>
+        /// Runs after the Closing handlers, so a close that one of them cancels keeps the hotkeys.
+        /// </summary>
+        protected override void OnClosing(CancelEventArgs e) {
+            base.OnClosing(e);
+            if (e.Cancel) {
+                return;
+            }
+
             _hotkeyManager.Log?.Debug("HotkeyWindow closing " + HotkeyGuid);
             UnregisterHotkeys();
         }
@@ -100,17 +107,18 @@ namespace AlvaTec.Models {
         }
 
         private void HandleEvent(object sender, HotkeyEventArgs e) {
+            AlvaTecEnumeration val = null;
             try {
                 // Matching is done by Name because NHotkey reports only the name it was registered
                 // under.
-                var val = _actionDict.Keys.FirstOrDefault(x => x.Name.Equals(e.Name));
+                val = _actionDict.Keys.FirstOrDefault(x => x.Name.Equals(e.Name));
                 // If no name matches, val is null and TryGetValue throws ArgumentNullException,
-                // which the catch logs.
+                // which the catch logs; one thrown by the action itself goes on to the caller.
                 if (_actionDict.TryGetValue(val, out var action)) {
                     action.Invoke();
                 }
             }
-            catch (ArgumentNullException ex) {
+            catch (ArgumentNullException ex) when (val == null) {
                 _hotkeyManager.Log?.Error("Could not find handlers for " + e.Name, ex);
             }
         }

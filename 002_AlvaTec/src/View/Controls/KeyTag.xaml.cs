@@ -38,8 +38,8 @@ namespace AlvaTec.View.Controls {
         /// </summary>
         [Browsable(true)]
         [Category("Common")]
-        public string BackgroundBrush {
-            get => (string)GetValue(BackgroundBrushProperty);
+        public Brush BackgroundBrush {
+            get => (Brush)GetValue(BackgroundBrushProperty);
             set => SetValue(BackgroundBrushProperty, value);
         }
 
@@ -48,8 +48,8 @@ namespace AlvaTec.View.Controls {
         /// </summary>
         [Browsable(true)]
         [Category("Common")]
-        public string ForegroundBrush {
-            get => (string)GetValue(ForegroundBrushProperty);
+        public Brush ForegroundBrush {
+            get => (Brush)GetValue(ForegroundBrushProperty);
             set => SetValue(ForegroundBrushProperty, value);
         }
 

@@ -1,4 +1,5 @@
 namespace AlvaTec.View.Dialogs {
+    using System;
     using System.ComponentModel;
     using System.Runtime.CompilerServices;
     using System.Windows;
@@ -112,7 +113,16 @@ namespace AlvaTec.View.Dialogs {
             }
 
             ShowShortcutError = false;
-            var gesture = new KeyGesture(key, modifiers);
+            KeyGesture gesture;
+            try {
+                gesture = new KeyGesture(key, modifiers);
+            }
+            catch (NotSupportedException) {
+                // WPF takes no gesture of Shift alone with a letter or digit; it is refused like a
+                // taken one, and listening goes on.
+                ShowShortcutError = true;
+                return;
+            }
 
             // On success, listening stops until ActivateListening runs again. On failure it keeps
             // listening and shows the error.
