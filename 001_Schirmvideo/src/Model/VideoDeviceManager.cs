@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using AbLog.Commons.Interfaces;
 using Schirmvideo.ViewModel.ViewModels;

@@ -736,8 +736,9 @@ public class EncoderViewModel : BaseViewModel
             {
                 // For example, 800x600 to 1920x1080 gives scale=-2:1080, so the output is
                 // 1440x1080.
-                var confinementSizeX = originalSize.Width * targetSize.Height > originalSize.Height * targetSize.Width ? targetSize.Width : -2;
-                var confinementSizeY = originalSize.Width * targetSize.Height > originalSize.Height * targetSize.Width ? -2 : targetSize.Height;
+                var widerThanTarget = originalSize.Width * targetSize.Height > originalSize.Height * targetSize.Width;
+                var confinementSizeX = widerThanTarget ? targetSize.Width : -2;
+                var confinementSizeY = widerThanTarget ? -2 : targetSize.Height;
                 scaleSettings = $"scale={confinementSizeX}:{confinementSizeY}";
             }
             else
