@@ -99,8 +99,8 @@ namespace Schirmvideo.View.Windows
 
             // The current extended style is read and the two flags are ORed in, so styles already
             // on the window are kept. The handle only exists from OnSourceInitialized on.
-            var value = User32.GetWindowLong(hwnd, -20);
-            User32.SetWindowLong(hwnd, -20, value | 0x00000020 | 0x00000080);
+            var value = User32.GetWindowLong(hwnd, User32.GWL_EXSTYLE);
+            User32.SetWindowLong(hwnd, User32.GWL_EXSTYLE, value | 0x00000020 | 0x00000080);
         }
 
         protected override void OnClosed(EventArgs e)

@@ -678,17 +678,17 @@ public class EncoderViewModel : BaseViewModel
         // Init log
 
         var timestamp = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture);
-        var logFileName = $"conversion_log_{timestamp}";
+        var logFileName = $"{StringConstants.EncodingProcessLogFilePrefix}_{timestamp}";
         var logFileFile = $"{logFileName}.log";
 
         var logFile = Path.Combine(
             Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AbstractApplication.AppInformation),
-                "conversions"), logFileFile);
+                StringConstants.EncodingProcessLogDirectoryName), logFileFile);
 
         AbstractApplication.Log?.Info($"Start video encoding (See {logFileFile})");
 
         // Each run writes its own log file, named by time stamp, under the app's local data
-        // "conversions" folder.
+        // conversions folder.
         return new Log(null, AbCoreInfo.VersionFormatted, AbLogLevel.Verbose, logFile, 50, -1, -1, logFileName,
             true, true);
     }

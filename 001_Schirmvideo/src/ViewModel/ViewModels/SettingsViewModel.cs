@@ -47,9 +47,9 @@ namespace Schirmvideo.ViewModel.ViewModels
         private void SetAdditionalLogfiles()
         {
             AdditionalLogFiles.Clear();
-            // Conversion logs are gathered from a fixed "conversions" folder under local app data;
+            // Conversion logs are gathered from a fixed folder under local app data;
             // the folder is created first so GetFiles never fails on a missing path.
-            var conversionPath = Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AbstractApplication.AppInformation), "conversions");
+            var conversionPath = Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AbstractApplication.AppInformation), StringConstants.EncodingProcessLogDirectoryName);
             if (!Directory.Exists(conversionPath))
             {
                 Directory.CreateDirectory(conversionPath);
