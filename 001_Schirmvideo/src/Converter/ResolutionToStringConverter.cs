@@ -16,8 +16,8 @@ namespace Schirmvideo.Converter
             {
                 // A value that is not an EncodingResolution fails the cast and is shown as the
                 // text "Error".
-                EncodingResolution imageSharpResizeMode = (EncodingResolution)value;
-                return GetEnumDescription(imageSharpResizeMode);
+                EncodingResolution resolution = (EncodingResolution)value;
+                return GetEnumDescription(resolution);
             }
             catch (Exception)
             {

@@ -17,18 +17,18 @@ public static class DataSizeHelper {
     /// <returns></returns>
     public static string ByteSizeToString(long byteSize, int allowedDecimals = 2, NumberFormatInfo formatInfo = null) {
         formatInfo = formatInfo ?? CultureInfo.CurrentCulture.NumberFormat;
-        double dblSByte = byteSize;
+        double size = byteSize;
 
         int i = 0;
         // Example: 1536 divided once gives 1.5 with suffix "KB", shown as "1.50 KB".
-        while (dblSByte >= 1024 && i < _sizeSuffixes.Length) {
-            dblSByte /= 1024;
+        while (size >= 1024 && i < _sizeSuffixes.Length) {
+            size /= 1024;
             i++;
         }
 
         // Plain bytes are always whole numbers, so decimals are dropped, e.g. "523 B".
         if (i == 0) allowedDecimals = 0;
 
-        return dblSByte.ToString(string.Format("F{0}", allowedDecimals), formatInfo) + " " + _sizeSuffixes[i];
+        return size.ToString(string.Format("F{0}", allowedDecimals), formatInfo) + " " + _sizeSuffixes[i];
     }
 }

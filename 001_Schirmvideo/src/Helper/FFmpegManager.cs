@@ -51,11 +51,11 @@ public static class FFmpegManager {
 
         if (properties == null) return null;
 
-        var fr = (int)Math.Round(properties.FrameRate);
+        var frameRate = (int)Math.Round(properties.FrameRate);
 
-        if (fr <= 0) return null;
+        if (frameRate <= 0) return null;
 
-        return fr;
+        return frameRate;
     }
 
     /// <summary>

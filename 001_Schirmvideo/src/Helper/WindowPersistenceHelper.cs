@@ -49,16 +49,16 @@ namespace Schirmvideo.Helper
                 ? new Size(Math.Min(sourceRect.Width, targetRect.Width), Math.Min(sourceRect.Height, targetRect.Height))
                 : sourceRect.Size;
 
-            Rect newRec = new Rect(targetRect.Location, size);
+            Rect newRect = new Rect(targetRect.Location, size);
 
             // Without resizing, a rect larger than the target cannot fit, so it stays anchored at
             // the target's top-left rather than being centred off its edges.
-            if (!targetRect.Contains(newRec))
+            if (!targetRect.Contains(newRect))
             {
-                return newRec;
+                return newRect;
             }
 
-            return AlignToCenter(newRec, targetRect);
+            return AlignToCenter(newRect, targetRect);
         }
 
         /// <summary>

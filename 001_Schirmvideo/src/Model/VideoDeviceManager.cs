@@ -37,21 +37,21 @@ public class VideoDeviceManager : INotifyPropertyChanged {
         }
     }
 
-    public bool Initalized { get; private set; }
+    public bool Initialized { get; private set; }
 
     #endregion
 
     #region Events
 
     public event VideoDeviceModelHandler VideoDeviceSelectionChanged;
-    public event EventHandler            InitalVideoDeviceCheckFinished;
+    public event EventHandler            InitialVideoDeviceCheckFinished;
 
     #endregion
 
     #region Constructors
 
     /// <summary>
-    /// The first scan runs synchronously, so Initalized is already true when the constructor
+    /// The first scan runs synchronously, so Initialized is already true when the constructor
     /// returns.
     /// </summary>
     public VideoDeviceManager(IAbLog log) {
@@ -89,8 +89,8 @@ public class VideoDeviceManager : INotifyPropertyChanged {
     /// <summary>
     ///     Synchronizes the available video input devices with the model.
     /// </summary>
-    /// <param name="initalCheck">If true, the model is changed directly and the initial check is marked as finished.</param>
-    private void RefreshVideoDevices(bool initalCheck = false) {
+    /// <param name="initialCheck">If true, the model is changed directly and the initial check is marked as finished.</param>
+    private void RefreshVideoDevices(bool initialCheck = false) {
         // Devices whose name contains "capture" in any casing are skipped, so they are never
         // offered as webcams.
         List<DsDevice> devices = GetVideoInputDevices()
@@ -115,7 +115,7 @@ public class VideoDeviceManager : INotifyPropertyChanged {
 
             // During the initial check the collection is changed directly; later scans hand their
             // changes to the UI dispatcher, which applies them before the next tick.
-            if (initalCheck) {
+            if (initialCheck) {
                 AvailableVideoDevices.Add(model);
             } else {
                 Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() => { AvailableVideoDevices.Add(model); }));
@@ -129,7 +129,7 @@ public class VideoDeviceManager : INotifyPropertyChanged {
             // Unsubscribing keeps a removed model from raising selection changes.
             model.PropertyChanged -= ModelOnPropertyChanged;
 
-            if (initalCheck) {
+            if (initialCheck) {
                 AvailableVideoDevices.Remove(model);
             } else {
                 Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() => { AvailableVideoDevices.Remove(model); }));
@@ -140,9 +140,9 @@ public class VideoDeviceManager : INotifyPropertyChanged {
 
         // Only the synchronous first scan raises the finished event, and it does so with a null
         // sender.
-        if (initalCheck) {
-            Initalized = true;
-            InitalVideoDeviceCheckFinished?.Invoke(null, EventArgs.Empty);
+        if (initialCheck) {
+            Initialized = true;
+            InitialVideoDeviceCheckFinished?.Invoke(null, EventArgs.Empty);
         }
     }
 

@@ -49,14 +49,14 @@ public class VideoProfile {
         FramesPerSecond = framesPerSecond;
         Resolution = encodingResolution;
 
-        GetName();
+        UpdateName();
 
         // Without a language service the name stays null and no handler is attached.
         if (AbstractApplication.Language != null)
-            AbstractApplication.Language.LanguageChanged += _ => { GetName(); };
+            AbstractApplication.Language.LanguageChanged += _ => { UpdateName(); };
     }
 
-    private void GetName() { Name = AbstractApplication.Language?.GetTranslation("Schirmvideo", Key); }
+    private void UpdateName() { Name = AbstractApplication.Language?.GetTranslation("Schirmvideo", Key); }
 
     public override string ToString() { return Name; }
 }

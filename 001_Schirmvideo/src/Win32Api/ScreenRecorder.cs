@@ -593,11 +593,11 @@ namespace Schirmvideo.Win32Api
                 // first 2 s; at 1920 px width and a 400 px text width it moves (1920+400)/9 ≈ 258
                 // px per second and repeats every 9 s. Commas inside expressions are escaped so
                 // the filter parser does not split on them.
-                string video =
+                string watermarkFilter =
                     "drawbox=color=white@0.5:width=iw:height=50:y=(ih*0.05-15):t=fill,drawtext=fontfile=Assets/Fonts/OpenSans-Regular.ttf:text='"
                     + EscapeWatermarkText(WatermarkText)
                     + "':fontsize=30:fontcolor=black@0.8:x=w-mod(max(t-2\\,0)*(w+tw)/9\\,(w+tw)):y=h*0.05";
-                builder.Append($"-vf \"{video}\" ");
+                builder.Append($"-vf \"{watermarkFilter}\" ");
             }
 
             builder.Append(string.Format(

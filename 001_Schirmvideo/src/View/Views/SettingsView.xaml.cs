@@ -31,17 +31,17 @@ public partial class SettingsView : UserControl
     {
         // The three values ending on B, because the direction value encodes both the previous and
         // the current tab, e.g. RightFromAToB means B is showing after arriving from A.
-        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToB)
+        if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToB || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToB)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromBToA;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.LeftFromBToA;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToC) 
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToC || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromBToC) 
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromCToA;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.LeftFromCToA;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromCToD) 
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromCToD) 
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromDToA;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.LeftFromDToA;
         }
 
 
@@ -59,17 +59,17 @@ public partial class SettingsView : UserControl
     /// </summary>
     private void Button_Click_2(object sender, RoutedEventArgs e)
     {
-        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToA)
+        if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToA)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromAToB;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.RightFromAToB;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToC)
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromBToC || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToC)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromCToB;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.LeftFromCToB;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromCToD)
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromCToD)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromDToB;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.LeftFromDToB;
         }
 
 
@@ -85,17 +85,17 @@ public partial class SettingsView : UserControl
     /// </summary>
     private void Button_Click_3(object sender, RoutedEventArgs e)
     {
-        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToA)
+        if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToA)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromAToC;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.RightFromAToC;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToB)
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToB || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToB)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromBToC;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.RightFromBToC;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromCToD)
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToD || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromBToD || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromCToD)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.LeftFromDToC;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.LeftFromDToC;
         }
 
         RecordingSettingsControl.Visibility = Visibility.Hidden;
@@ -109,17 +109,17 @@ public partial class SettingsView : UserControl
     /// </summary>
     private void Button_Click_4(object sender, RoutedEventArgs e)
     {
-        if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToA)
+        if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToA)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromAToD;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.RightFromAToD;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToB || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToB)
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToB || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToB || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToB)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromBToD;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.RightFromBToD;
         }
-        else if (_mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.LeftFromDToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection == MenuSelection.RightFromBToC)
+        else if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToC || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromAToC || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.RightFromBToC)
         {
-            _mainViewModel.SettingsViewModel.IntPropertyForMenuSelection = MenuSelection.RightFromCToD;
+            _mainViewModel.SettingsViewModel.MenuSelection = MenuSelection.RightFromCToD;
         }
 
         RecordingSettingsControl.Visibility = Visibility.Hidden;

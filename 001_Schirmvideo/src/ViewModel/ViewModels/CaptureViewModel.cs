@@ -18,7 +18,7 @@ namespace Schirmvideo.ViewModel.ViewModels
             get => _captureAreaRectangle;
             // Every assignment is clamped to the virtual screen and trimmed to multiples of four,
             // so the getter never returns the raw input.
-            set => _captureAreaRectangle = ConvertToMultiplierOfFour(value);
+            set => _captureAreaRectangle = ConvertToMultipleOfFour(value);
         }
 
         public string CaptureFilePath { get; set; }
@@ -65,11 +65,11 @@ namespace Schirmvideo.ViewModel.ViewModels
             AbDefault.AbstractApplication.Log?.Info($"OutputScreenCaptureFileName: {CaptureFilePath}");
 
             // Use the configured frame rate, or pick one from the capture area when set to 0
-            int dsf = App.Settings.RecordingFrameRate > 0
+            int frameRate = App.Settings.RecordingFrameRate > 0
                 ? App.Settings.RecordingFrameRate
                 : GetFrameRateForCaptureArea(CaptureAreaRectangle);
             // Kept so callers can see which rate was actually used when the setting was 0.
-            LastRecordingFrameRate = dsf;
+            LastRecordingFrameRate = frameRate;
 
             ScreenCaptureJob = new ScreenRecorder
             {
@@ -77,7 +77,7 @@ namespace Schirmvideo.ViewModel.ViewModels
                 OutputScreenCaptureFileName = CaptureFilePath,
                 CaptureMouseCursor = captureMouseCursor,
                 VideoBitrateKbps = 50000,
-                FrameRate = dsf,
+                FrameRate = frameRate,
                 AudioBitrateKbps = 320,
                 AudioSamplesPerSecond = 44100,
                 ApplyWaterMark = AbDefault.AbstractApplication.AppInformation.Purpose == AbCommons.Models.Purpose.Free,
@@ -109,13 +109,13 @@ namespace Schirmvideo.ViewModel.ViewModels
 
         private void ScreenCaptureJob_ScreenCaptureCommandFinished(object sender, EventArgs e)
         {
-            // Despite the name this holds an exception; non-null means the command failed.
-            var exitCode = (e as ScreenRecorderCommandFinishedEventArgs)?.Exception;
+            // Non-null means the command failed.
+            var exception = (e as ScreenRecorderCommandFinishedEventArgs)?.Exception;
 
-            if (exitCode != null)
+            if (exception != null)
             {
-                AbDefault.AbstractApplication.Log?.Error("Screen capture command finished with error", exitCode);
-                _mainViewModel.HandleRecordingFailure(exitCode);
+                AbDefault.AbstractApplication.Log?.Error("Screen capture command finished with error", exception);
+                _mainViewModel.HandleRecordingFailure(exception);
                 return;
             }
 
@@ -130,7 +130,7 @@ namespace Schirmvideo.ViewModel.ViewModels
         /// <summary>
         /// Clamping comes first so the trimmed size fits inside the screen area.
         /// </summary>
-        private static Rectangle ConvertToMultiplierOfFour(Rectangle rectangle)
+        private static Rectangle ConvertToMultipleOfFour(Rectangle rectangle)
         {
             rectangle = ClampToVirtualScreen(rectangle);
 

@@ -679,13 +679,13 @@ public class EncoderViewModel : BaseViewModel
 
         var timestamp = DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture);
         var logFileName = $"{StringConstants.EncodingProcessLogFilePrefix}_{timestamp}";
-        var logFileFile = $"{logFileName}.log";
+        var logFileNameWithExtension = $"{logFileName}.log";
 
         var logFile = Path.Combine(
             Path.Combine(ApplicationPathHelper.GetApplicationLocalAppDataPath(AbstractApplication.AppInformation),
-                StringConstants.EncodingProcessLogDirectoryName), logFileFile);
+                StringConstants.EncodingProcessLogDirectoryName), logFileNameWithExtension);
 
-        AbstractApplication.Log?.Info($"Start video encoding (See {logFileFile})");
+        AbstractApplication.Log?.Info($"Start video encoding (See {logFileNameWithExtension})");
 
         // Each run writes its own log file, named by time stamp, under the app's local data
         // conversions folder.
@@ -745,8 +745,8 @@ public class EncoderViewModel : BaseViewModel
             {
                 // Otherwise the video shrinks to fit and is padded, centred, to the exact target
                 // size.
-                var oldRatio = $"decrease,pad={targetSize.Width}:{targetSize.Height}:(ow-iw)/2:(oh-ih)/2";
-                scaleSettings += ":force_original_aspect_ratio=" + oldRatio;
+                var decreaseAndPad = $"decrease,pad={targetSize.Width}:{targetSize.Height}:(ow-iw)/2:(oh-ih)/2";
+                scaleSettings += ":force_original_aspect_ratio=" + decreaseAndPad;
             }
         }
 

@@ -1190,10 +1190,10 @@ namespace Schirmvideo.ViewModel.ViewModels {
             AbstractApplication.Log?.Info($"Border Width: {border.Width}, Height: {border.Height}");
             AbstractApplication.Log?.Info($"ScaledBorder Width: {SelectionRectangleWindowViewModel.ScaledRecordBorderSizeObjectWidth}, Height: {SelectionRectangleWindowViewModel.ScaledRecordBorderSizeObjectHeight}");
             RecordSelectionMode = RecordSelectionMode.Rectangle;
-            int border_width = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRecordBorderSizeObjectWidth);
-            int border_height = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRecordBorderSizeObjectHeight);
-            int rect_location_X = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRectPoint.X);
-            int rect_location_Y = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRectPoint.Y);
+            int borderWidth = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRecordBorderSizeObjectWidth);
+            int borderHeight = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRecordBorderSizeObjectHeight);
+            int rectLocationX = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRectPoint.X);
+            int rectLocationY = Convert.ToInt32(SelectionRectangleWindowViewModel.ScaledRectPoint.Y);
             // Same placeholder rule as in SetCapturingAreaForFullscreen: index 0 is the "select
             // monitor" entry, so a placeholder selection falls back to the first real screen
             // before its offset is added below.
@@ -1202,10 +1202,10 @@ namespace Schirmvideo.ViewModel.ViewModels {
             // The scaled point is relative to the selected monitor, so the monitor origin is added
             // to get virtual-desktop coordinates; a point of (100, 50) on a monitor at (1920, 0)
             // gives a capture rectangle starting at (2020, 50).
-            CaptureViewModel.CaptureAreaRectangle = new Rectangle(rect_location_X + SelectedScreenDevice.Rectangle.X,
-                rect_location_Y + SelectedScreenDevice.Rectangle.Y,
-                border_width,
-                border_height);
+            CaptureViewModel.CaptureAreaRectangle = new Rectangle(rectLocationX + SelectedScreenDevice.Rectangle.X,
+                rectLocationY + SelectedScreenDevice.Rectangle.Y,
+                borderWidth,
+                borderHeight);
             SelectionRectangleWindowViewModel.ShowInstructions = false;
             SelectionRectangleWindowViewModel.ShowSelectionFill = true;
             SelectionRectangleWindowViewModel.DimOverlayOpacity = 0.7;
@@ -1227,10 +1227,10 @@ namespace Schirmvideo.ViewModel.ViewModels {
             ShowMainWindowAfterSelection(true);
         }
 
-        private void ShowMainWindowAfterSelection(bool test = false) {
+        private void ShowMainWindowAfterSelection(bool raiseAboveSelection = false) {
             AbstractApplication.Log?.Info("Show MainWindow after selection");
             Application.Current.MainWindow = MainWindow;
-            if (test) {
+            if (raiseAboveSelection) {
                 // Zero is HWND_TOP, raising the main window above the selection overlay without
                 // activating it through SetWindowPos.
                 User32.SetWindowPos(new WindowInteropHelper(MainWindow).Handle, IntPtr.Zero, 0, 0, 0, 0, SWP_NOSIZE | SWP_NOMOVE | SWP_NOACTIVATE);

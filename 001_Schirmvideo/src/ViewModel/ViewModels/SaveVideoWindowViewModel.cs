@@ -313,17 +313,17 @@ namespace Schirmvideo.ViewModel.ViewModels {
 		/// each label equal to its pattern.
 		/// </summary>
 		private string CompileFilterString() {
-			string s = "";
+			string filter = "";
 			foreach(var extension in AvailableExtensions) {
-				if(!string.IsNullOrWhiteSpace(s)) {
-					s += "|";
+				if(!string.IsNullOrWhiteSpace(filter)) {
+					filter += "|";
 				}
 
 				var extString = "*" + extension;
-				s += extString + "|" + extString;
+				filter += extString + "|" + extString;
 			}
 
-			return s;
+			return filter;
 		}
 
 		private void UpdateProperties() {

@@ -18,7 +18,7 @@ namespace Schirmvideo.ViewModel.ViewModels
 {
     public class SettingsViewModel : SettingsViewModelBase
     {
-        private MenuSelection _intPropertyForMenuSelection = MenuSelection.LeftFromBToA;
+        private MenuSelection _menuSelection = MenuSelection.LeftFromBToA;
         private readonly MainViewModel _mainViewModel;
 
         public void SaveSettingsNow()
@@ -213,12 +213,12 @@ namespace Schirmvideo.ViewModel.ViewModels
         /// variant covering the same range share one set of flags. Values not listed leave the
         /// flags as they were.
         /// </summary>
-        public MenuSelection IntPropertyForMenuSelection
+        public MenuSelection MenuSelection
         {
-            get => _intPropertyForMenuSelection;
+            get => _menuSelection;
             set
             {
-                SetProperty(ref _intPropertyForMenuSelection, value);
+                SetProperty(ref _menuSelection, value);
                 switch (value)
                 {
                     case MenuSelection.RightFromAToB:
@@ -425,13 +425,13 @@ namespace Schirmvideo.ViewModel.ViewModels
             };
             // If the device scan has not finished yet, syncing waits for its completion event,
             // since the device list is not yet complete before then.
-            if (App.VideoDeviceManager.Initalized)
+            if (App.VideoDeviceManager.Initialized)
             {
                 CheckSelectedVideoDevices();
             }
             else
             {
-                App.VideoDeviceManager.InitalVideoDeviceCheckFinished += (_, _) =>
+                App.VideoDeviceManager.InitialVideoDeviceCheckFinished += (_, _) =>
                 {
                     CheckSelectedVideoDevices();
                 };
@@ -442,7 +442,7 @@ namespace Schirmvideo.ViewModel.ViewModels
         {
             // Collection changes during the initial scan are ignored; the completion handler
             // performs the sync once.
-            if (App.VideoDeviceManager.Initalized)
+            if (App.VideoDeviceManager.Initialized)
                 CheckSelectedVideoDevices();
         }
 
@@ -475,18 +475,18 @@ namespace Schirmvideo.ViewModel.ViewModels
         {
             try
             {
-                var system_folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos),
+                var systemFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos),
                     Settings.Default.AppName, "Cache");
-                if (!Directory.Exists(system_folder))
+                if (!Directory.Exists(systemFolder))
                 {
-                    Directory.CreateDirectory(system_folder);
+                    Directory.CreateDirectory(systemFolder);
                 }
 
                 // Assigning through the property stores and saves the path, so the next read of
                 // TempFolder no longer takes the null branch.
-                TempFolder = system_folder;
+                TempFolder = systemFolder;
                 SaveSettings();
-                return system_folder;
+                return systemFolder;
             }
             catch (Exception e)
             {
@@ -502,18 +502,18 @@ namespace Schirmvideo.ViewModel.ViewModels
         {
             try
             {
-                var system_folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos),
+                var systemFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos),
                     Settings.Default.AppName);
-                if (!Directory.Exists(system_folder))
+                if (!Directory.Exists(systemFolder))
                 {
-                    Directory.CreateDirectory(system_folder);
+                    Directory.CreateDirectory(systemFolder);
                 }
 
                 // Assigning through the property stores and saves the path, so the next read of
                 // OutputFolder no longer takes the null branch.
-                OutputFolder = system_folder;
+                OutputFolder = systemFolder;
                 SaveSettings();
-                return system_folder;
+                return systemFolder;
             }
             catch (Exception e)
             {
