@@ -1,5 +1,4 @@
 using Schirmvideo.ViewModel.ViewModels;
-using System.Diagnostics.Eventing.Reader;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -27,7 +26,7 @@ public partial class SettingsView : UserControl
     /// move to A; if the current value already ends on A, nothing matches and the value is left
     /// unchanged, so no animation direction is reissued.
     /// </summary>
-    private void Button_Click_1(object sender, RoutedEventArgs e)
+    private void RecordingTabButton_Click(object sender, RoutedEventArgs e)
     {
         // The three values ending on B, because the direction value encodes both the previous and
         // the current tab, e.g. RightFromAToB means B is showing after arriving from A.
@@ -57,7 +56,7 @@ public partial class SettingsView : UserControl
     /// Hotkeys tab (B). From A the move is rightward; from C or D it is leftward. A value already
     /// ending on B matches no branch and stays as it is.
     /// </summary>
-    private void Button_Click_2(object sender, RoutedEventArgs e)
+    private void HotkeysTabButton_Click(object sender, RoutedEventArgs e)
     {
         if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToA)
         {
@@ -83,7 +82,7 @@ public partial class SettingsView : UserControl
     /// General tab (C). Tabs are ordered A, B, C, D left to right, so reaching C from A or B is a
     /// rightward move and from D a leftward one.
     /// </summary>
-    private void Button_Click_3(object sender, RoutedEventArgs e)
+    private void GeneralTabButton_Click(object sender, RoutedEventArgs e)
     {
         if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToA)
         {
@@ -107,7 +106,7 @@ public partial class SettingsView : UserControl
     /// <summary>
     /// Support tab (D) is the rightmost tab, so every reachable transition into it is rightward.
     /// </summary>
-    private void Button_Click_4(object sender, RoutedEventArgs e)
+    private void SupportTabButton_Click(object sender, RoutedEventArgs e)
     {
         if (_mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromBToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromCToA || _mainViewModel.SettingsViewModel.MenuSelection == MenuSelection.LeftFromDToA)
         {

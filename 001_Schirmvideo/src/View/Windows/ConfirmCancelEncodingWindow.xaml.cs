@@ -19,7 +19,7 @@ namespace Schirmvideo.View.Windows
             InitializeComponent();
         }
 
-        private void CommandBinding_CanExecute_1(object sender, CanExecuteRoutedEventArgs e)
+        private void CommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             // Always true, so minimize and close are never disabled.
             e.CanExecute = true;

@@ -27,7 +27,7 @@ namespace Schirmvideo.View.Windows
         /// </summary>
         /// <param name="sender">Object that fired this event.</param>
         /// <param name="e">Information about the event's data.</param>
-        private void CommandBinding_CanExecute_1(object sender, CanExecuteRoutedEventArgs e)
+        private void CommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
              e.CanExecute = true;
         }

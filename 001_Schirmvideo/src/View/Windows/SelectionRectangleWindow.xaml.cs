@@ -170,7 +170,7 @@ public partial class SelectionRectangleWindow : Window
 
         if (e.Key == Key.Escape)
             _mainViewModel.UnreadyRectangleSelection();
-        else if (e.Key == Key.Return || e.Key == Key.Return)
+        else if (e.Key == Key.Return)
         {
             // The border element itself is passed, so its current canvas position and size at that
             // moment decide the capture area.
@@ -180,9 +180,9 @@ public partial class SelectionRectangleWindow : Window
         e.Handled = true;
     }
     /// <summary>
-    /// Sets the DragStatus of the Mouse on the Rectangle
+    /// Gets the DragStatus of the Mouse on the Rectangle
     /// </summary>
-    private HitType SetHitType(Point point)
+    private HitType GetHitType(Point point)
     {
         double left = Canvas.GetLeft(RecordBorderSizeObject);
         double top = Canvas.GetTop(RecordBorderSizeObject);
@@ -219,43 +219,43 @@ public partial class SelectionRectangleWindow : Window
     private void SetMouseCursor()
     {
         // Choose the Cursor to dispaly.
-        Cursor new_cursor = Cursors.Arrow;
+        Cursor newCursor = Cursors.Arrow;
         // HitType.None and any unlisted value both leave the arrow cursor.
         switch (_mouseHitType)
         {
             case HitType.None:
-                new_cursor = Cursors.Arrow;
+                newCursor = Cursors.Arrow;
                 break;
             case HitType.Body:
-                new_cursor = Cursors.ScrollAll;
+                newCursor = Cursors.ScrollAll;
                 break;
             case HitType.UL:
             case HitType.LR:
-                new_cursor = Cursors.SizeNWSE;
+                newCursor = Cursors.SizeNWSE;
                 break;
             case HitType.LL:
             case HitType.UR:
-                new_cursor = Cursors.SizeNESW;
+                newCursor = Cursors.SizeNESW;
                 break;
             case HitType.T:
             case HitType.B:
-                new_cursor = Cursors.SizeNS;
+                newCursor = Cursors.SizeNS;
                 break;
             case HitType.L:
             case HitType.R:
-                new_cursor = Cursors.SizeWE;
+                newCursor = Cursors.SizeWE;
                 break;
         }
 
         // The cursor is only assigned when it changes, because this runs on every mouse move.
-        if (Cursor != new_cursor)
-            Cursor = new_cursor;
+        if (Cursor != newCursor)
+            Cursor = newCursor;
     }
     
-    private void canvas1_MouseDown(object sender, MouseButtonEventArgs e)
+    private void RecordCanvas_MouseDown(object sender, MouseButtonEventArgs e)
     {
         // See what cursor we should display.
-        _mouseHitType = SetHitType(Mouse.GetPosition(RecordCanvas));
+        _mouseHitType = GetHitType(Mouse.GetPosition(RecordCanvas));
         SetMouseCursor();
 
         // See if we should start a resize.
@@ -268,12 +268,12 @@ public partial class SelectionRectangleWindow : Window
         RecordCanvas.CaptureMouse();
     }
 
-    private void canvas1_MouseMove(object sender, MouseEventArgs e)
+    private void RecordCanvas_MouseMove(object sender, MouseEventArgs e)
     {
         if (!_dragInProgress)
         {
             // Just set the cursor.
-            _mouseHitType = SetHitType(Mouse.GetPosition(RecordCanvas));
+            _mouseHitType = GetHitType(Mouse.GetPosition(RecordCanvas));
             SetMouseCursor();
         }
         else
@@ -407,7 +407,7 @@ public partial class SelectionRectangleWindow : Window
         }
     }
 
-    private void canvas1_MouseUp(object sender, MouseButtonEventArgs e)
+    private void RecordCanvas_MouseUp(object sender, MouseButtonEventArgs e)
     {
         // The drag ends on mouse up; the canvas holds the mouse capture during a drag, so this
         // also runs for a release outside it.
