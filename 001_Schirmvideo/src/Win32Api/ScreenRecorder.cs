@@ -566,8 +566,8 @@ namespace Schirmvideo.Win32Api
             {
                 builder.Append(string.Format(
                     "-f f32le -ar {0} -ac {1} ",
-                    (_playbackCapture as WasapiCapture).WaveFormat.SampleRate,
-                    (_playbackCapture as WasapiCapture).WaveFormat.Channels));
+                    _playbackCapture.WaveFormat.SampleRate,
+                    _playbackCapture.WaveFormat.Channels));
                 builder.Append("-thread_queue_size " + _audioPipeThreadQueueSize + " ");
                 builder.Append("-i \"\\\\.\\pipe\\" + _playbackPipeName + "\" ");
             }

@@ -134,10 +134,8 @@ namespace Schirmvideo.ViewModel.ViewModels
         {
             rectangle = ClampToVirtualScreen(rectangle);
 
-            int originalWidth = rectangle.Width;
-            int originalHeight = rectangle.Height;
-            rectangle.Width = NormalizeDimension(originalWidth);
-            rectangle.Height = NormalizeDimension(originalHeight);
+            rectangle.Width = NormalizeDimension(rectangle.Width);
+            rectangle.Height = NormalizeDimension(rectangle.Height);
             return rectangle;
         }
 

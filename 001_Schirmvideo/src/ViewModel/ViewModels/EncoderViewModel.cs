@@ -576,10 +576,9 @@ public class EncoderViewModel : BaseViewModel
 
             log?.Info("Got video size");
 
-            IConversion conversion = null;
             // Multithreading is turned off here and turned back on just below, so the later call
             // wins.
-            conversion = new Conversion()
+            IConversion conversion = new Conversion()
                 // Input path of the recorded video
                 .SetInput(EncodingParams.InputPath)
                 // Output path of the converted video

@@ -966,7 +966,6 @@ namespace Schirmvideo.ViewModel.ViewModels {
         public void RequestCancelEncoding(Window window, string sourceFileName = null) {
             // Cancelling a running encoding is always asked; the discard dialog's "do not ask
             // again" is not for this question.
-            bool cancelEncoding = false;
             bool isSaveVideoWindow = window.GetType() == typeof(SaveVideoWindow);
             // Once encoding is finished, or from the save window, the choice is to discard or keep
             // the file; otherwise the running encoding is offered for cancelling.
@@ -975,7 +974,7 @@ namespace Schirmvideo.ViewModel.ViewModels {
                 return;
             }
             else {
-                CancelEncoding(window, cancelEncoding);
+                CancelEncoding(window, false);
             }
         }
 
@@ -1070,7 +1069,7 @@ namespace Schirmvideo.ViewModel.ViewModels {
         private System.Windows.Forms.DialogResult YesNoDialog(Window window, string question, bool showDoNotAskAgain) {
             // The dialog is modal and centred on its owner; its result is read after ShowDialog
             // returns.
-            YesNoDialog yesNoDialog = new YesNoDialog(question, showDoNotAskAgain) { Owner = window, WindowStartupLocation = WindowStartupLocation.CenterOwner, Question = question };
+            YesNoDialog yesNoDialog = new YesNoDialog(question, showDoNotAskAgain) { Owner = window, WindowStartupLocation = WindowStartupLocation.CenterOwner };
             yesNoDialog.ShowDialog();
             var retVal = yesNoDialog.DialogResult;
             yesNoDialog.Close();
