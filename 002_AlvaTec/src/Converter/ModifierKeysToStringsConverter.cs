@@ -27,20 +27,20 @@ namespace AlvaTec.Converter
             if (value == null)
                 return modifiers;
 
-            var key = (ModifierKeys)value;
+            var modifierKeys = (ModifierKeys)value;
 
             // Labels are always added in the fixed order Ctrl, Alt, Shift, Win regardless of how
             // the flags were combined. For example Shift | Control gives ["Ctrl", "Shift"].
-            if (key.HasFlag(ModifierKeys.Control))
+            if (modifierKeys.HasFlag(ModifierKeys.Control))
                 modifiers.Add("Ctrl");
 
-            if (key.HasFlag(ModifierKeys.Alt))
+            if (modifierKeys.HasFlag(ModifierKeys.Alt))
                 modifiers.Add("Alt");
 
-            if (key.HasFlag(ModifierKeys.Shift))
+            if (modifierKeys.HasFlag(ModifierKeys.Shift))
                 modifiers.Add("Shift");
 
-            if (key.HasFlag(ModifierKeys.Windows))
+            if (modifierKeys.HasFlag(ModifierKeys.Windows))
                 modifiers.Add("Win");
 
             return modifiers;

@@ -107,18 +107,18 @@ namespace AlvaTec.Models {
         }
 
         private void HandleEvent(object sender, HotkeyEventArgs e) {
-            AlvaTecEnumeration val = null;
+            AlvaTecEnumeration hotkey = null;
             try {
                 // Matching is done by Name because NHotkey reports only the name it was registered
                 // under.
-                val = _actionDict.Keys.FirstOrDefault(x => x.Name.Equals(e.Name));
-                // If no name matches, val is null and TryGetValue throws ArgumentNullException,
+                hotkey = _actionDict.Keys.FirstOrDefault(x => x.Name.Equals(e.Name));
+                // If no name matches, hotkey is null and TryGetValue throws ArgumentNullException,
                 // which the catch logs; one thrown by the action itself goes on to the caller.
-                if (_actionDict.TryGetValue(val, out var action)) {
+                if (_actionDict.TryGetValue(hotkey, out var action)) {
                     action.Invoke();
                 }
             }
-            catch (ArgumentNullException ex) when (val == null) {
+            catch (ArgumentNullException ex) when (hotkey == null) {
                 _hotkeyManager.Log?.Error("Could not find handlers for " + e.Name, ex);
             }
         }
